@@ -1,0 +1,39 @@
+using System;
+using Utility;
+using System.IO;
+
+namespace CalendarTool
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            Conf conf = new Conf();
+            string roamingDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
+                + @"\OutlookSync";
+            string confDic = roamingDir + @"\conf";
+            if (!File.Exists(confDic))
+            {
+                Console.WriteLine("Please install outlook calendar sync and run for once first.");
+                Console.ReadLine();
+            }
+            conf.loadFromFile(confDic);
+            Console.WriteLine("Log level:");
+            Console.WriteLine("{0}: {1}", (int)LogLevel.DEBUG, LogLevel.DEBUG);
+            Console.WriteLine("{0}: {1}", (int)LogLevel.WARNING, LogLevel.WARNING);
+            Console.WriteLine("{0}: {1}", (int)LogLevel.ERROR, LogLevel.ERROR);
+            Console.WriteLine("{0}: {1}", (int)LogLevel.NONE, LogLevel.NONE);            
+            Console.WriteLine("Current conf level: {0}", conf.nLogLevel);
+            Console.Write("Change to: ");
+            string loglevel = Console.ReadLine();
+            int nlog = 1;
+            if(string.IsNullOrEmpty(loglevel))
+            {
+                return;
+            }            
+            nlog = Convert.ToInt32(loglevel);
+            conf.nLogLevel = (LogLevel)nlog;
+            conf.saveToFile(confDic);            
+        }
+    }
+}
