@@ -16,8 +16,9 @@ namespace Utility
 
     public enum LogLevel
     {
+        NONE = 0,
         ERROR = 1,
-        WARN = 2,
+        WARNING = 2,
         INFO = 3,
         DEBUG = 4
     }

@@ -19,7 +19,7 @@ namespace Utility
 
     public enum GALLALIAResultNo: int
     {
-        ERR_OK = 0,
+        SUCCESS = 0,
         ERR_SESSION = -100,
         ERR_REQUEST_DATA = -101,
         ERR_DATA = -102,

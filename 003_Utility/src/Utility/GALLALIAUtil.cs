@@ -389,7 +389,7 @@ namespace Utility
                                 }
                                 catch (Exception ex)
                                 {
-                                    Log.Write(LogLevel.WARN, "Error when getting preference of " + meta.Item1 + ". Exception:" + ex.Message);
+                                    Log.Write(LogLevel.WARNING, "Error when getting preference of " + meta.Item1 + ". Exception:" + ex.Message);
                                     ErrorNo = GALLALIAErrorNum.ERR_PAIR;
                                 }
                             }
