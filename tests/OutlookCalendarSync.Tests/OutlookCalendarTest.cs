@@ -60,6 +60,16 @@ namespace OutlookCalendarSync.Tests
             return Items().Find(x => x.Subject == subject);
         }
 
+        protected RDOAppointmentItem NewItem(string subject, DateTime start)
+        {
+            RDOAppointmentItem item = (RDOAppointmentItem)_folder.Items.Add();
+            item.Subject = subject;
+            item.Start = start;
+            item.Duration = 60;
+            item.Save();
+            return item;
+        }
+
         protected static GALLALIAEvent Event(string json)
         {
             return Util.Deserialize<GALLALIAEvent>(json.Replace('\'', '"'));
