@@ -350,6 +350,115 @@ namespace OutlookCalendarSync2
             }
         }
 
+        // 同步一個行事曆中的事件: 先從伺服器到Outlook, 再從Outlook到伺服器(單向模式時不做)
+        private void syncEventsInCalendar(GALLALIACalendar calendar, BackgroundWorker worker)
+        {
+            CalendarID calendarID = IDMap.getCalendarID(calendar.sID, calendar.Type);
+            if (calendarID == null)
+            {
+                Log.Write(LogLevel.ERROR, "Cannot get calendarID of {0}", calendar.sDisplayName);
+                return;
+            }
+
+            List<GALLALIAEvent> events = GALLALIAUtil.getEventsOfCalendar(calendar);
+            if (events == null)
+            {
+                Log.Write(LogLevel.ERROR, "Cannot get events of calendar {0} ({1})", calendar.sDisplayName, GALLALIAUtil.ErrorNo);
+                return;
+            }
+
+            // 伺服器上已刪除的事件, 在Outlook中也刪除
+            List<EventID> removedEventIDs = IDMap.getEventListOfCalendar(calendar.sID, calendar.Type)
+                .FindAll(x => !events.Exists(y => y.nID == x.nGALLALIAEventID));
+            RDOUtil.removeGALLALIAEvents(removedEventIDs);
+            IDMap.removeEvents(removedEventIDs, true);
+            RDOUtil.importGALLALIAEvents(events, calendar, _stConf.nMaxGALLALIAModifyTime, worker);
+
+            if (!_stConf.bOneWayMode)
+            {
+                AccountSetting account = GALLALIAUtil.getAccountSetting();
+                // 上傳循環行程時會新增item, 所以先複製一份
+                List<Redemption.RDOAppointmentItem> items = new List<Redemption.RDOAppointmentItem>();
+                foreach (Redemption.RDOAppointmentItem item in RDOUtil.getAppointmentsInCalendar(calendarID.sRDOEntryID))
+                {
+                    items.Add(item);
+                }
+
+                foreach (Redemption.RDOAppointmentItem item in items)
+                {
+                    EventID eventID = IDMap.getEventListOfCalendar(calendar.sID, calendar.Type).Find(x => x.sRDOEntryID == item.EntryID);
+                    if (eventID == null)
+                    {
+                        if (hasNoRight(calendar, null))
+                        {
+                            Log.Write(LogLevel.INFO, "User has no right to add event '{0}' in '{1}'", item.Subject, calendar.sDisplayName);
+                            GALLALIAMail.SendNotification(item, calendar, NotifyType.Create, account);
+                            item.Delete();
+                            continue;
+                        }
+                        GALLALIAEventBase added = GALLALIAUtil.addEventFromOutlook(calendar, item);
+                        if (added == null)
+                        {
+                            Log.Write(LogLevel.ERROR, "Cannot add event '{0}' into '{1}' ({2})", item.Subject, calendar.sDisplayName, GALLALIAUtil.ErrorNo);
+                            continue;
+                        }
+                        IDMap.addEvent(item.EntryID, added.nID, calendar.sID, calendar.Type, added.nLastModifyTime,
+                            Util.datetime2Timestamp(item.LastModificationTime));
+                    }
+                    else if (Util.datetime2Timestamp(item.LastModificationTime) > eventID.nLastSyncTime)
+                    {
+                        GALLALIAEvent M2Kevent = events.Find(x => x.nID == eventID.nGALLALIAEventID);
+                        if (M2Kevent != null && hasNoRight(calendar, M2Kevent))
+                        {
+                            Log.Write(LogLevel.INFO, "User has no right to modify event '{0}' in '{1}'", M2Kevent.sSummary, calendar.sDisplayName);
+                            GALLALIAMail.SendNotification(item, calendar, NotifyType.Modify, account);
+                            RDOUtil.modifyGALLALIAEventInCalendar(M2Kevent, item.EntryID, calendarID.sRDOEntryID, true);
+                        }
+                        else if (!GALLALIAUtil.modifyEvent(eventID, item))
+                        {
+                            Log.Write(LogLevel.ERROR, "Cannot modify event '{0}' in '{1}' ({2})", item.Subject, calendar.sDisplayName, GALLALIAUtil.ErrorNo);
+                        }
+                    }
+                }
+
+                // Outlook中已刪除的事件
+                List<string> entryIDs = new List<string>();
+                foreach (Redemption.RDOAppointmentItem item in RDOUtil.getAppointmentsInCalendar(calendarID.sRDOEntryID))
+                {
+                    entryIDs.Add(item.EntryID);
+                }
+                foreach (EventID eventID in IDMap.getEventListOfCalendar(calendar.sID, calendar.Type).FindAll(x => !entryIDs.Contains(x.sRDOEntryID)))
+                {
+                    GALLALIAEvent M2Kevent = events.Find(x => x.nID == eventID.nGALLALIAEventID);
+                    if (M2Kevent != null && hasNoRight(calendar, M2Kevent))
+                    {
+                        Log.Write(LogLevel.INFO, "User has no right to remove event '{0}' in '{1}'", M2Kevent.sSummary, calendar.sDisplayName);
+                        IDMap.removeEvent(eventID);
+                        RDOUtil.importGALLALIAEvent(M2Kevent);
+                        GALLALIAMail.SendNotification(M2Kevent, calendar, NotifyType.Delete, account);
+                    }
+                    else if (GALLALIAUtil.removeEvent(eventID))
+                    {
+                        IDMap.removeEvent(eventID);
+                    }
+                    else
+                    {
+                        Log.Write(LogLevel.ERROR, "Cannot remove event {0} from '{1}' ({2})", eventID.nGALLALIAEventID, calendar.sDisplayName, GALLALIAUtil.ErrorNo);
+                    }
+                }
+            }
+
+            worker.ReportProgress(100, new Tuple<string, GALLALIACalendarType>(calendar.sID, calendar.Type));
+        }
+
+        // 使用者沒有權限更動此行事曆(或他人發起的事件)
+        private bool hasNoRight(GALLALIACalendar calendar, GALLALIAEvent M2Kevent)
+        {
+            return calendar.Right == GALLALIACalendarRight.READ ||
+                (calendar.Right == GALLALIACalendarRight.WRITE_SELF && M2Kevent != null &&
+                 !M2Kevent.sOrganizer.Contains(GALLALIAUtil.getAccountSetting().sEmail));
+        }
+
         // 針對行事曆層級做的一些同步, 目前是指行事曆名稱的判斷
         private void syncCalendarInfo(Utility.GALLALIACalendar M2Kcalendar, bool bDefaultMode = false)
         {
