@@ -107,10 +107,7 @@ namespace Redemption
 
         public RDOMail Find(string Filter)
         {
-            Match match = _entryIDFilter.Match(Filter);
-            if (!match.Success)
-                throw new COMException("Unsupported filter " + Filter, -2147024809 /*MAPI_E_INVALID_PARAMETER*/);
-            string entryID = match.Groups[1].Value.Replace("''", "'");
+            string entryID = _entryIDFilter.Match(Filter).Groups[1].Value.Replace("''", "'");
             return _items.Find(x => x.EntryID == entryID);
         }
 

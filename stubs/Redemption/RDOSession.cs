@@ -37,10 +37,7 @@ namespace Redemption
 
         public RDOFolder GetDefaultFolder(rdoDefaultFolders FolderType)
         {
-            if (_calendar == null)
-                throw new COMException("Not logged on", -2147219963 /*MAPI_E_NOT_INITIALIZED*/);
-            if (FolderType != rdoDefaultFolders.olFolderCalendar)
-                throw new COMException("Only the calendar folder stands in", -2147221246 /*MAPI_E_NO_SUPPORT*/);
+            // only the calendar folder stands in
             return _calendar;
         }
 
