@@ -491,7 +491,7 @@ namespace OutlookCalendarSync2
             {
                 case RunningStatus.Init:
 
-                    this.InitializeIcon();
+                    this.loadLanguage(GALLALIAUtil.getAccountSetting().sLanguage);
 
                     //介面顯示給予uesr切換
                     if (this._bAccountPass == false)
