@@ -386,7 +386,7 @@ namespace OutlookCalendarSync2
 
                 foreach (Redemption.RDOAppointmentItem item in items)
                 {
-                    EventID eventID = IDMap.getEventListOfCalendar(calendar.sID, calendar.Type).Find(x => x.sRDOEntryID == item.EntryID);
+                    EventID eventID = IDMap.EntryIDToGALLALIAEventID(item.EntryID, calendar.sID, calendar.Type);
                     if (eventID == null)
                     {
                         if (hasNoRight(calendar, null))
