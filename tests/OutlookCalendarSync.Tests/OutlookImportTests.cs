@@ -114,6 +114,35 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal(RDOUtilError.ERR_INVALID_PROFILE, RDOUtil.errorNum);
             Assert.False(RDOUtil.importGALLALIAEvents(new List<GALLALIAEvent> { Event(Timed) }, _calendar));
         }
+
+        [Fact]
+        public void ImportIntoACalendarMissingFromTheIDMapFails()
+        {
+            GALLALIACalendar unmapped = new GALLALIACalendar(Tuple.Create("99", GALLALIACalendarType.PERSONAL));
+
+            Assert.False(RDOUtil.importGALLALIAEvents(new List<GALLALIAEvent> { Event(Timed) }, unmapped));
+            Assert.Equal(RDOUtilError.ERR_INVALID_PARENT_CALENDAR, RDOUtil.errorNum);
+        }
+
+        [Fact]
+        public void TheUploadsOfOneRecurringItemAreEqualUntilItsRuleChanges()
+        {
+            RDOAppointmentItem item = NewItem("Sprint", new DateTime(2026, 1, 6, 9, 0, 0));
+            RDORecurrencePattern pattern = item.GetRecurrencePattern();
+            item.Save();
+            GALLALIAEventUploadObject upload = new GALLALIAEventUploadObject(item);
+
+            Assert.True(upload.isMainEntryEqual(new GALLALIAEventUploadObject(item)));
+            pattern.Interval = 2;
+            Assert.False(upload.isMainEntryEqual(new GALLALIAEventUploadObject(item)));
+        }
+
+        [Fact]
+        public void AnOffsetIsGivenTheServerZoneOfThatOffset()
+        {
+            Assert.Equal("Asia/Bangkok", FormatConvert.convertOffsetToGALLALIATimeZoneName(7 * 3600));
+            Assert.Equal("Asia/Tehran", FormatConvert.convertOffsetToGALLALIATimeZoneName(3 * 3600 + 1800));
+        }
     }
 
     public class AccountSettingTests : IDisposable
@@ -148,6 +177,15 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal(remember, loaded.bRememberPass);
             Assert.Equal(passwordBack, loaded.sPassword);
             Assert.Equal("secret", setting.sPassword);
+        }
+
+        [Fact]
+        public void SettingsThatCantBeWrittenOrAreEmptyAreNotTakenAsGood()
+        {
+            Assert.False(new AccountSetting { sEmail = "me@example.com" }.saveToFile(Path.Combine(_file + ".missing", "account")));
+
+            Assert.True(GALLALIAUtil.loadSyncCalendarSetting(_file));
+            Assert.False(GALLALIAUtil.checkSyncCalendarSetting());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using Redemption;
 using Utility;
 using Xunit;
@@ -65,6 +66,8 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal("Ann", Assert.Single(e.Attendees).sAttendee_cn);
             Assert.Equal(2, e.Attendees[0].nAttendee_role);
             Assert.Equal(1768208400, Assert.Single(e.Exdates).nExdate);
+            // a calendar chosen by its id and type, as the sync setting keeps it, reads its own feed
+            Assert.Empty(GALLALIAUtil.getEventsOfCalendar(new GALLALIACalendar(Tuple.Create("7", GALLALIACalendarType.SHARED))));
         }
 
         [Fact]
@@ -143,6 +146,19 @@ namespace OutlookCalendarSync.Tests
 
             GALLALIACalendar team = GALLALIAUtil.getCalendarsByType(GALLALIACalendarType.SHARED)[0];
             Assert.Matches("^" + _host + "/cgi-bin/cal/ical_publish/icalendar.ics\\?token=.+", GALLALIAUtil.getICSURL(team));
+        }
+
+        [Fact]
+        public void FormValuesReachTheServerWhole()
+        {
+            CookieContainer cookies = new CookieContainer();
+            Util.POST(_host + "/cgi-bin/login?USERID=me@example.com&PASSWD=secret", "", ref cookies);
+            string url = _host + "/cgi-bin/cal/calsrv/feeds/default/default/5";
+
+            Util.PUT(url, "display_name=仕事", cookies);
+            Assert.Equal("仕事", GALLALIAUtil.getCalendarsByType(GALLALIACalendarType.PERSONAL)[1].sDisplayName);
+            Util.PUT(url, new { display_name = "R&D = 1" }, cookies);
+            Assert.Equal("R&D = 1", GALLALIAUtil.getCalendarsByType(GALLALIACalendarType.PERSONAL)[1].sDisplayName);
         }
 
         [Fact]

@@ -50,6 +50,7 @@ namespace Utility
         {GALLALIASyncMode.MainOutlook, "Outlook"},
         {GALLALIASyncMode.ShowConflict, "Conflict"},
       };
+      this.SyncCalendars = new List<Tuple<string, GALLALIACalendarType>>();
       this.loadFromFile(filepath);
     }
 

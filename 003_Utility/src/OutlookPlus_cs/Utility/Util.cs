@@ -99,7 +99,9 @@ namespace Utility
       }
       catch (Exception e)
       {
+        Util.errorNo = ErrorNum.ERR_FILE;
         Log.Write(LogLevel.ERROR, "Write file {0} failed ({1})", path, e.Message);
+        return false;
       }
 
       return true;
@@ -308,10 +310,10 @@ namespace Utility
         Http.Method = method;
         Http.CookieContainer = cookie;
         Http.ContentType = "application/x-www-form-urlencoded";
-        Http.ContentLength = strSend.Length;
+        Http.ContentLength = Encoding.UTF8.GetByteCount(strSend);
  
         StringBuilder str = new StringBuilder();
-        using (StreamWriter sw = new StreamWriter(Http.GetRequestStream(), System.Text.Encoding.ASCII))
+        using (StreamWriter sw = new StreamWriter(Http.GetRequestStream(), new UTF8Encoding(false)))
         {
           sw.Write(strSend);
         }
@@ -349,9 +351,9 @@ namespace Utility
         if ((item.GetGetMethod() == null)) continue;
 
         if (item.PropertyType == typeof(int) && Convert.ToInt32(item.GetValue(obj, null)) != 0)
-          param.Append(String.Format("{0}={1}&", item.Name, item.GetValue(obj, null).ToString()));
+          param.Append(String.Format("{0}={1}&", item.Name, Uri.EscapeDataString(item.GetValue(obj, null).ToString())));
         else if (item.PropertyType == typeof(String) && !String.IsNullOrWhiteSpace(Convert.ToString(item.GetValue(obj, null))))
-          param.Append(String.Format("{0}={1}&", item.Name, item.GetValue(obj, null).ToString()));
+          param.Append(String.Format("{0}={1}&", item.Name, Uri.EscapeDataString(item.GetValue(obj, null).ToString())));
       }
 
       return param.ToString();

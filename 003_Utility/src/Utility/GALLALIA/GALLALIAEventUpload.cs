@@ -190,7 +190,14 @@ namespace Utility {
             if (!Util.isStringEqual(summary, obj.summary)) return false;
             if (!Util.isStringEqual(location, obj.location)) return false;
             if (offset != obj.offset) return false;
-            if (!object.ReferenceEquals(routine_rule, obj.routine_rule)) return false;
+            if (routine_rule != null && obj.routine_rule != null) {
+                RoutineType type;
+                Enum.TryParse(routine_rule.sFrequency, out type);
+                if (routine_rule.sFrequency != obj.routine_rule.sFrequency || !routine_rule.isEqualRoutine(obj.routine_rule, type))
+                    return false;
+            } else if (routine_rule != null || obj.routine_rule != null) {
+                return false;
+            }
             if (exdates != null && obj.exdates != null) {
                 if (exdates.Count != obj.exdates.Count)
                     return false;

@@ -49,7 +49,7 @@ namespace Utility
             new GALLALIATimeZoneInfo("Europe/Paris", 42, 3600),      //(GMT+01:00)Brussels,Copenhagen,Madrid,Paris
             new GALLALIATimeZoneInfo("Africa/Blantyre", 44, 7200),//(GMT+02:00)Kaliningrad,South Africa 
             new GALLALIATimeZoneInfo("Europe/Moscow", 53, 10800),    //(GMT+03:00)Baghdad,Kuwait,Moscow,Nairobi,Riyadh
-            new GALLALIATimeZoneInfo("Asia/Baku", 57, 12600),        //(GMT+03:30)Tehran
+            new GALLALIATimeZoneInfo("Asia/Tehran", 57, 12600),        //(GMT+03:30)Tehran
             new GALLALIATimeZoneInfo("Indian/Mahe", 62, 14400),      //(GMT+04:00)Abu Dhabi, Muscat,Baku,Russia Zone 2
             new GALLALIATimeZoneInfo("Asia/Kabul", 63, 16200),   //Afghanistan
             new GALLALIATimeZoneInfo("Asia/Aqtau", 66, 18000),   //Ekaterinburg
@@ -57,7 +57,7 @@ namespace Utility
             new GALLALIATimeZoneInfo("Asia/Kathmandu", 69, 20700),       //Kathmandu
             new GALLALIATimeZoneInfo("Indian/Chagos", 70, 21600),    //Almaty,Dhaka,Colombo,Astana,Novosibirsk
             new GALLALIATimeZoneInfo("Indian/Cocos", 73, 23400),     //Rangoon
-            new GALLALIATimeZoneInfo("Indian/Cocos", 75, 25200),     //Bangkok,Hanoi,Jakarta,Krasnoyarsk
+            new GALLALIATimeZoneInfo("Asia/Bangkok", 75, 25200),     //Bangkok,Hanoi,Jakarta,Krasnoyarsk
             new GALLALIATimeZoneInfo("Asia/Taipei", 78, 28800),  //Beijing,Hong Kong, Brisbane,Chongqing,Kuala Lumpur,Manila,Singapore,Taipei,Urumqi,Irkutsk,Ulaanbaatar
             new GALLALIATimeZoneInfo("Asia/Tokyo", 83, 32400),     //Tokyo
             new GALLALIATimeZoneInfo("Australia/Adelaide", 85, 34200),//Adelaide,Darwin

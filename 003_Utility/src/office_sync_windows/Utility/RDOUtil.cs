@@ -199,7 +199,7 @@ namespace Utility
             }
 
             CalendarID cID = IDMap.getCalendarID(calendar.sID, calendar.Type);
-            string sEntryID = cID.sRDOEntryID;
+            string sEntryID = cID == null ? null : cID.sRDOEntryID;
             if (String.IsNullOrEmpty(sEntryID))
             {
                 RDOUtil.errorNum = RDOUtilError.ERR_INVALID_PARENT_CALENDAR;
@@ -346,6 +346,11 @@ namespace Utility
                     {
                         item.ReminderSet = false;
                     }
+                    item.Save();
+                    // a reminder change of ours, not the user's: the next sync has nothing of it to upload
+                    EventID eventID = IDMap.EntryIDToGALLALIAEventID(item.EntryID, M2Kcalendar.sID, M2Kcalendar.Type);
+                    if (eventID != null)
+                        eventID.nLastSyncTime = Util.datetime2Timestamp(item.LastModificationTime);
                 }
             }
 

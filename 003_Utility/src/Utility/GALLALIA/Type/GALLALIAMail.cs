@@ -157,6 +157,7 @@ namespace Utility {
                     NetworkCred.UserName = stAccSetting.sEmail;
                     NetworkCred.Password = stAccSetting.sPassword;
                     client.Credentials = NetworkCred;
+                    client.EnableSsl = true;
                     client.Send(minfo);
                 } catch (Exception e1) {
                     Log.Write(LogLevel.ERROR, "send mail fail again due to {1}", e.Message, e1.Message);

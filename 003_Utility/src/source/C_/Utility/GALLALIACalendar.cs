@@ -44,6 +44,7 @@ namespace Utility
         public GALLALIACalendar(Tuple<string, GALLALIACalendarType> tuple) 
         {
             sID = tuple.Item1;
+            Type = tuple.Item2;
             sFeeds = FormatConvert.convertGALLALIACalendarTypeToString(tuple.Item2);
         }
 
