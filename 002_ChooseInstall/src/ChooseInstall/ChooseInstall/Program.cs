@@ -172,15 +172,16 @@ namespace ChooseInstall
                 return false;
             }
 
-            var officeVersions = getOfficeVersions(ARCH.x86) ?? new List<string>();
+            var officeVersions = getOfficeVersions(ARCH.x64) ?? new List<string>();
 
             bool result = false;
             foreach (var version in officeVersions)
             {
-                string registryPath = "HKEY_LOCAL_MACHINE\\" + OfficeRoot + @"\" + version + @"\Outlook";
+                string registryPath = OfficeRoot + @"\" + version + @"\Outlook";
                 try
                 {
-                    string key = System.Convert.ToString(Microsoft.Win32.Registry.GetValue(registryPath, "Bitness", null));
+                    RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    string key = System.Convert.ToString(localKey.OpenSubKey(registryPath).GetValue("Bitness", null));
                     if (key == "x64")
                     {
                         result = true;
