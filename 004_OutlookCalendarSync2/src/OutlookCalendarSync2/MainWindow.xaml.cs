@@ -440,7 +440,10 @@ namespace OutlookCalendarSync2
                     catch (Exception ex)
                     {
                         Log.Write(LogLevel.DEBUG, "Exception: " + ex.Message);
-                        this.RealClose();
+                        // the window closes on its own thread, and nothing goes on without the settings
+                        this._bForceShutdown = true;
+                        this.Dispatcher.Invoke(new Action(() => this.RealClose()));
+                        return;
                     }
                     #endregion
 

@@ -553,6 +553,7 @@ namespace OutlookCalendarSync2
                 // 檢查輸入數值是否有誤
                 if (!page.Validate())
                 {
+                    btnOK.IsEnabled = true;
                     return;
                 }
 
@@ -616,6 +617,7 @@ namespace OutlookCalendarSync2
                 // 檢查輸入數值是否有誤
                 if (!page.Validate())
                 {
+                    btnOK.IsEnabled = true;
                     return;
                 }
 
