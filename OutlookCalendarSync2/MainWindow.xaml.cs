@@ -94,7 +94,7 @@ namespace OutlookCalendarSync2
 
             this._icon = new NotifyIcon();
             this._icon.Icon = new System.Drawing.Icon("./image/outlook-sync.ico");
-            this._icon.Text = "Mail2000 Outlook Calendar Sync " + Constant.version;
+            this._icon.Text = Constant.ProductName + " " + Constant.version;
 
 
             System.Windows.Forms.ContextMenu menu = new System.Windows.Forms.ContextMenu();

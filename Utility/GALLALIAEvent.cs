@@ -241,7 +241,7 @@ namespace Utility
       /// </summary>
       public  bool bIsRoutine
       {
-          get { return (nInfo & 0x8) != 0; }
+          get { return (nInfo & (int)AppointmentType.HAS_ROUTINE) != 0; }
       }
 
       /// <summary>
@@ -249,7 +249,7 @@ namespace Utility
       /// </summary>
       public bool bIsAllday
       {
-          get { return (nInfo &0x02) != 0; }
+          get { return (nInfo & (int)AppointmentType.FMT_ALLDAY) != 0; }
       }
     }
 }

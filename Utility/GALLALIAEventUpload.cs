@@ -96,7 +96,7 @@ namespace Utility {
                     GALLALIAAttendee attendee = new GALLALIAAttendee();
                     attendee.sAttendee_cn = recipient.Name;
                     attendee.sAttendee = "mailto:"+recipient.Address;
-                    attendee.nAttendee_role = recipient.Type == 1?1:2;
+                    attendee.nAttendee_role = recipient.Type == (int)rdoMailRecipientType.olTo?1:2;
                     attendees.Add(attendee);
                 }
             }

@@ -51,7 +51,7 @@ namespace Utility {
         /// <returns>send result</returns>
         public static bool SendNotification( GALLALIAEvent stDetail,GALLALIACalendar calendar, NotifyType nType, AccountSetting stAccSetting)
         {
-            return SendNotification(stAccSetting, nType, stDetail.sSummary, calendar.sDisplayName, (int)nType == 0 ? stDetail.sDescription:"");
+            return SendNotification(stAccSetting, nType, stDetail.sSummary, calendar.sDisplayName, nType == NotifyType.Create ? stDetail.sDescription:"");
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Utility {
         /// <returns>send result</returns>
         public static bool SendNotification(Redemption.RDOAppointmentItem stItem, GALLALIACalendar calendar, NotifyType nType, AccountSetting stAccSetting)
         {
-            return SendNotification(stAccSetting, nType, stItem.Subject, calendar.sDisplayName, (int)nType == 0 ? stItem.Body : "");
+            return SendNotification(stAccSetting, nType, stItem.Subject, calendar.sDisplayName, nType == NotifyType.Create ? stItem.Body : "");
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Utility {
         /// <returns>send result</returns>
         public static bool SendNotification(Redemption.RDOAppointmentItem stItem, Redemption.RDOFolder folder, NotifyType nType, AccountSetting stAccSetting) 
         {
-            return SendNotification(stAccSetting, nType, stItem.Subject, folder.Name, (int)nType == 0 ? stItem.Body : "");
+            return SendNotification(stAccSetting, nType, stItem.Subject, folder.Name, nType == NotifyType.Create ? stItem.Body : "");
         }
       
         /// <summary>

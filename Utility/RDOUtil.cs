@@ -1317,7 +1317,7 @@ namespace Utility
                 catch (COMException e)
                 {
                     #region exception
-                    if (e.ErrorCode == -2147219964)
+                    if (e.ErrorCode == (int)MAPICode.MAPI_E_COLLISION)
                     {
                         nsequence++;
                         Log.Write(LogLevel.INFO, "Fail when adding calendar {0}, due to same name",
@@ -1467,8 +1467,8 @@ namespace Utility
                     type = rdoMailRecipientType.olTo;
                     switch (recipient.Type)
                     {
-                        case 1: type = rdoMailRecipientType.olTo; break;
-                        case 2: type = rdoMailRecipientType.olCC; break;
+                        case (int)rdoMailRecipientType.olTo: type = rdoMailRecipientType.olTo; break;
+                        case (int)rdoMailRecipientType.olCC: type = rdoMailRecipientType.olCC; break;
                     }
                     rRecipients.AddEx(recipient.Name, recipient.Address, "SMTP", type);
                 }

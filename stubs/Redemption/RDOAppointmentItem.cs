@@ -237,13 +237,13 @@ namespace Redemption
             if (!Occurs(day)
                 || (PatternEndKind == rdoRecurrenceEndKind.rekEndByDate && day > EndTime.Date)
                 || (PatternEndKind == rdoRecurrenceEndKind.rekEndAfterOccurrences && CountUntil(day) > Occurrences))
-                throw new COMException("No occurrence on " + day.ToShortDateString(), -2147221233 /*MAPI_E_NOT_FOUND*/);
+                throw new COMException("No occurrence on " + day.ToShortDateString(), (int)MAPICode.MAPI_E_NOT_FOUND);
 
             RDOException exception = Exceptions.Find(day);
             if (exception == null)
                 return new RDOAppointmentItem(_master, day);
             if (exception.Item == null)
-                throw new COMException("The occurrence on " + day.ToShortDateString() + " was deleted", -2147221238 /*MAPI_E_OBJECT_DELETED*/);
+                throw new COMException("The occurrence on " + day.ToShortDateString() + " was deleted", (int)MAPICode.MAPI_E_OBJECT_DELETED);
             return exception.Item;
         }
 

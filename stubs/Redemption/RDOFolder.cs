@@ -64,7 +64,7 @@ namespace Redemption
         public RDOFolder Add(string Name, object Type = null)
         {
             if (Find(Name) != null)
-                throw new COMException("A folder named " + Name + " already exists", -2147219964 /*MAPI_E_COLLISION*/);
+                throw new COMException("A folder named " + Name + " already exists", (int)MAPICode.MAPI_E_COLLISION);
             RDOFolder folder = new RDOFolder(Name, this);
             _folders.Add(folder);
             return folder;

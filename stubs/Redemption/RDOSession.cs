@@ -23,7 +23,7 @@ namespace Redemption
             if (string.IsNullOrEmpty(name))
                 name = _profiles[1];
             else if (!_profiles.Contains(name))
-                throw new COMException("Profile " + name + " not found", -2147221233 /*MAPI_E_NOT_FOUND*/);
+                throw new COMException("Profile " + name + " not found", (int)MAPICode.MAPI_E_NOT_FOUND);
 
             lock (_stores)
             {
