@@ -26,13 +26,11 @@ namespace CalendarTool
             Console.WriteLine("Current conf level: {0}", conf.nLogLevel);
             Console.Write("Change to: ");
             string loglevel = Console.ReadLine();
-            int nlog = 1;
             if(string.IsNullOrEmpty(loglevel))
             {
                 return;
             }            
-            nlog = Convert.ToInt32(loglevel);
-            conf.nLogLevel = (LogLevel)nlog;
+            conf.nLogLevel = (LogLevel)Convert.ToInt32(loglevel);
             conf.saveToFile(confDic);            
         }
     }

@@ -331,7 +331,7 @@ namespace OutlookCalendarSync2
                         if (this._stConf.bShowMinimizeAlert == true)
                         {
                             bool? result = CheckMessageBox.show(this.TryFindResource("msgMinimizeToIconAlert") as string, this.TryFindResource("msgNoShowAgain") as string, Constant.ProductName);
-                            if (result != null && (bool)result == true)
+                            if (result == true)
                                 this._stConf.bShowMinimizeAlert = false;
                         }
                     }
@@ -389,12 +389,12 @@ namespace OutlookCalendarSync2
                 PageSyncCalendar pageSync = this.MainFrame.Content as PageSyncCalendar;
 
                 this._nStatus = RunningStatus.SettingSyncCalendar;
-                if (!(this.MainFrame.Content as PageSyncCalendar).Validate())
+                if (!pageSync.Validate())
                     return;
 
                 GALLALIAUtil.loadSyncCalendarSetting(pageSync.stSyncCalendarSetting);
-                this._stConf.bDefaultMode = (this.MainFrame.Content as PageSyncCalendar).bDefaultMode;
-                this._stConf.bOneWayMode = (this.MainFrame.Content as PageSyncCalendar).bOneWayMode;
+                this._stConf.bDefaultMode = pageSync.bDefaultMode;
+                this._stConf.bOneWayMode = pageSync.bOneWayMode;
 
                 this.MainFrame.Navigate(new PageLoading());
             }
@@ -590,8 +590,7 @@ namespace OutlookCalendarSync2
         private void createSelfLnkFile(string path)
         {
             WshShell shell = new WshShell();
-            string shortcutAddress = path;
-            IWshShortcut link = (IWshShortcut)shell.CreateShortcut(shortcutAddress);
+            IWshShortcut link = (IWshShortcut)shell.CreateShortcut(path);
             string executionPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             link.TargetPath = executionPath;
             link.WorkingDirectory = System.IO.Path.GetDirectoryName(executionPath);

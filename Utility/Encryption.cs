@@ -14,7 +14,7 @@ namespace Utility
         {
             if (string.IsNullOrEmpty(text))
                 return null;
-            ICryptoTransform e = (ICryptoTransform)(des as DES).CreateEncryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
+            ICryptoTransform e = des.CreateEncryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
             byte[] input = Encoding.ASCII.GetBytes(text);
             byte[] encryptText = e.TransformFinalBlock(input, 0, input.Length);
             return encryptText;
@@ -24,7 +24,7 @@ namespace Utility
         {
             if (input == null)
                 return null;
-            ICryptoTransform d = (ICryptoTransform)des.CreateDecryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
+            ICryptoTransform d = des.CreateDecryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
             byte[] decryptText = d.TransformFinalBlock(input, 0, input.Length);
             return Encoding.ASCII.GetString(decryptText);
         }

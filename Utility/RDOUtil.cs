@@ -106,9 +106,6 @@ namespace Utility
                 return false;
             }
 
-            Tuple<string, GALLALIACalendarType> t = new Tuple<string, GALLALIACalendarType>(
-                M2Kcalendar.sID, M2Kcalendar.Type);
-
             //Already sync to outlook
             string sEntryID = IDMap.GALLALIACalendarIDToEntryID(M2Kcalendar.sID, M2Kcalendar.Type);
 
@@ -286,7 +283,7 @@ namespace Utility
                 nPercent++;
                 if (worker != null)
                 {
-                    worker.ReportProgress(Convert.ToInt32(nPercent * 100 / listUpdate.Count) / 2, t);
+                    worker.ReportProgress(nPercent * 100 / listUpdate.Count / 2, t);
                 }
             }
             Log.Write(LogLevel.DEBUG,
@@ -684,7 +681,6 @@ namespace Utility
             if (rCalendar != null)
             {
                 rItems = rCalendar.Items;
-                int i = rItems.Count;
             }
             return rItems;
         }

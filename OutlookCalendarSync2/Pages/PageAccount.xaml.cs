@@ -24,7 +24,7 @@ namespace OutlookCalendarSync2
         public bool bNeedRelogin = false;
         public bool bNeedRestart = false;
 
-        public bool bRememberPass { get { return checkRememberPass.IsChecked == true ? true : false; } }
+        public bool bRememberPass { get { return checkRememberPass.IsChecked == true; } }
 
         public string sInitLang = null;
         public string sAccount = null;
@@ -254,7 +254,7 @@ namespace OutlookCalendarSync2
             stAccountSetting.sPassword = pbPasswd.Password;
             stAccountSetting.sHost = tbHost.Text;
             stAccountSetting.sProfile = this.comboProfile.SelectedItem.ToString();
-            stAccountSetting.bRememberPass = checkRememberPass.IsChecked == true ? true : false;
+            stAccountSetting.bRememberPass = checkRememberPass.IsChecked == true;
 
             try
             {
