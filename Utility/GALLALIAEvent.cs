@@ -188,16 +188,16 @@ namespace Utility
       /// </summary>
       /// <returns></returns>
       public DateTime getStartTime() {
-          DateTime its = new DateTime(1970, 1, 1, 0, 0, 0);
-          return its.AddSeconds(Convert.ToDouble(nDtstart)).AddSeconds(Convert.ToDouble(sOffset));
+          DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
+          return epoch.AddSeconds(Convert.ToDouble(nDtstart)).AddSeconds(Convert.ToDouble(sOffset));
       }
       /// <summary>
       /// UTCからのオフセットを考慮したローカルの終了時間を求める
       /// </summary>
       /// <returns></returns>
       public DateTime getEndTime() {
-          DateTime its = new DateTime(1970, 1, 1, 0, 0, 0);
-          return its.AddSeconds(Convert.ToDouble(nDtend)).AddSeconds(Convert.ToDouble(sOffset)); 
+          DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0);
+          return epoch.AddSeconds(Convert.ToDouble(nDtend)).AddSeconds(Convert.ToDouble(sOffset)); 
       }
 
       /// <summary>

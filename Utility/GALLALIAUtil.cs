@@ -30,13 +30,13 @@ namespace Utility
             _sDomain = _stAccountSetting.sDomain;
 
             _cookies = new CookieContainer();
-            string sPostURL = _stAccountSetting.sMailServer + "/cgi-bin/cgi_api?API_NAME=Core.Login&multi_login=1&user_id=" + _stAccountSetting.sEmail + "&password=" + Uri.EscapeDataString(_stAccountSetting.sPassword);
+            string sAPILoginURL = _stAccountSetting.sMailServer + "/cgi-bin/cgi_api?API_NAME=Core.Login&multi_login=1&user_id=" + _stAccountSetting.sEmail + "&password=" + Uri.EscapeDataString(_stAccountSetting.sPassword);
             
-            string res = Util.GET(sPostURL, null);
+            string res = Util.GET(sAPILoginURL, null);
             if (res != null)
             {
-                M2KAPIResult apiReault = Util.Deserialize<M2KAPIResult>(res);
-                string token = apiReault.Token;
+                M2KAPIResult apiResult = Util.Deserialize<M2KAPIResult>(res);
+                string token = apiResult.Token;
                 if (!string.IsNullOrWhiteSpace(token))
                 {
                     Cookie cookie = new Cookie("key", token, null, token.Split(":".ToCharArray())[2]);
@@ -49,8 +49,8 @@ namespace Utility
             Log.Write(LogLevel.INFO, "API Login failed");
             string sLoginParam = "keep_days=7.5&remember=&USERID=" + _stAccountSetting.sEmail + "&PASSWD=" + Uri.EscapeDataString(_stAccountSetting.sPassword ?? string.Empty);
 
-            string sPostURL1 = _stAccountSetting.sMailServer + "/cgi-bin/login?" + sLoginParam;
-            res = Util.POST(sPostURL1, sLoginParam, ref _cookies);
+            string sFormLoginURL = _stAccountSetting.sMailServer + "/cgi-bin/login?" + sLoginParam;
+            res = Util.POST(sFormLoginURL, sLoginParam, ref _cookies);
 
             if (_cookies.Count == 0)
             {

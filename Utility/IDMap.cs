@@ -254,15 +254,15 @@ namespace Utility
             bool ret = true;
             if (eventIDs == null) return true;
             if (eventIDs.Count == 0) return true;
-            CalendarID param = getCalendarID(eventIDs[0].stParent.sGALLALIACalendarID, eventIDs[0].stParent.nType);
+            CalendarID parent = getCalendarID(eventIDs[0].stParent.sGALLALIACalendarID, eventIDs[0].stParent.nType);
             foreach (EventID eventID in eventIDs)
             {                
                 try
                 {
                     if (bSameParent)
                     {
-                        if (param != null && param.stEventIDs != null)
-                            param.stEventIDs.RemoveAll(x => x.sRDOEntryID == eventID.sRDOEntryID);
+                        if (parent != null && parent.stEventIDs != null)
+                            parent.stEventIDs.RemoveAll(x => x.sRDOEntryID == eventID.sRDOEntryID);
                     }
                     else
                     {
@@ -318,11 +318,11 @@ namespace Utility
         /// <summary>
         /// Mapping entry id to GALLALIA id
         /// </summary>
-        public static EventID EntryIDToGALLALIAEventID(string sEntryID, string sParentEntryID, GALLALIACalendarType stParentType)
+        public static EventID EntryIDToGALLALIAEventID(string sEntryID, string sParentCalendarID, GALLALIACalendarType stParentType)
         {
             try
             {
-                CalendarID stParent = getCalendarID(sParentEntryID, stParentType);
+                CalendarID stParent = getCalendarID(sParentCalendarID, stParentType);
                 return stParent.stEventIDs.Find(x => x.sRDOEntryID == sEntryID);
             }
             catch
@@ -348,12 +348,12 @@ namespace Utility
             return getExDateEventIDs(stEventID.nGALLALIAEventID, stEventID.stParent.sGALLALIACalendarID, stEventID.stParent.nType);
         }
 
-        public static List<int> getExDateEventIDs(int nEventID, string sParentEntryID, GALLALIACalendarType stParentType)
+        public static List<int> getExDateEventIDs(int nEventID, string sParentCalendarID, GALLALIACalendarType stParentType)
         {
             try
             {
-                CalendarID stParent = getCalendarID(sParentEntryID, stParentType);
-                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentEntryID && x.stParent.nType == stParentType);
+                CalendarID stParent = getCalendarID(sParentCalendarID, stParentType);
+                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentCalendarID && x.stParent.nType == stParentType);
                 return found.ExDates;
             }
             catch
@@ -368,12 +368,12 @@ namespace Utility
             return addExDateOfEvent(stEventID.nGALLALIAEventID, stEventID.stParent.sGALLALIACalendarID, stEventID.stParent.nType, exDateEventID);
         }
 
-        public static bool addExDateOfEvent(int nEventID, string sParentEntryID, GALLALIACalendarType stParentType, int exDateEventID)
+        public static bool addExDateOfEvent(int nEventID, string sParentCalendarID, GALLALIACalendarType stParentType, int exDateEventID)
         {
             try
             {
-                CalendarID stParent = getCalendarID(sParentEntryID, stParentType);
-                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentEntryID && x.stParent.nType == stParentType);
+                CalendarID stParent = getCalendarID(sParentCalendarID, stParentType);
+                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentCalendarID && x.stParent.nType == stParentType);
                 found.ExDates.Add(exDateEventID);
                 return true;
             }
@@ -384,15 +384,15 @@ namespace Utility
             }
         }
 
-        public static bool addExDatesOfEvent(int nEventID, string sParentEntryID, GALLALIACalendarType stParentType, List<int> exDateEventIDs)
+        public static bool addExDatesOfEvent(int nEventID, string sParentCalendarID, GALLALIACalendarType stParentType, List<int> exDateEventIDs)
         {
             EventID found = null;
             CalendarID stParent;
             
             try
             {
-                stParent = getCalendarID(sParentEntryID, stParentType);
-                found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentEntryID && x.stParent.nType == stParentType); 
+                stParent = getCalendarID(sParentCalendarID, stParentType);
+                found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == nEventID && x.stParent.sGALLALIACalendarID == sParentCalendarID && x.stParent.nType == stParentType); 
             }
             catch
             {
@@ -418,12 +418,12 @@ namespace Utility
             return removeExDateOfEvent(stEventID.nGALLALIAEventID, stEventID.stParent.sGALLALIACalendarID, stEventID.stParent.nType, exDateEventID);
         }
 
-        public static bool removeExDateOfEvent(int eventID, string sParentEntryID, GALLALIACalendarType stParentType, int exDateEventID)
+        public static bool removeExDateOfEvent(int eventID, string sParentCalendarID, GALLALIACalendarType stParentType, int exDateEventID)
         {
             try
             {
-                CalendarID stParent = getCalendarID(sParentEntryID, stParentType);
-                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == eventID && x.stParent.sGALLALIACalendarID == sParentEntryID && x.stParent.nType == stParentType);
+                CalendarID stParent = getCalendarID(sParentCalendarID, stParentType);
+                EventID found = stParent.stEventIDs.Find(x => x.nGALLALIAEventID == eventID && x.stParent.sGALLALIACalendarID == sParentCalendarID && x.stParent.nType == stParentType);
                 found.ExDates.Remove(exDateEventID);
                 return true;
             }

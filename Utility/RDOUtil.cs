@@ -770,10 +770,10 @@ namespace Utility
                     originName = nameAtOutlook.Replace(" - " + Application.Current.TryFindResource("sharedCalendar"), ""); break;
             }
             //remove (*)
-            MatchCollection matchRsults = Regex.Matches(originName, @"(\(\d+\) *)$");
-            if (matchRsults.Count == 0)
+            MatchCollection matchResults = Regex.Matches(originName, @"(\(\d+\) *)$");
+            if (matchResults.Count == 0)
                 return originName.Trim();
-            foreach (Match match in matchRsults)
+            foreach (Match match in matchResults)
             {
                 originName = originName.Replace(match.Value, "");
             }
@@ -1201,21 +1201,21 @@ namespace Utility
                 return true;
             }
 
-            foreach (var gallaLiaAlarm in GALLALIAEvent.Alarms)
+            foreach (var alarm in GALLALIAEvent.Alarms)
             {
-                if (gallaLiaAlarm.nAction == AlarmAction.DISPLAY)
+                if (alarm.nAction == AlarmAction.DISPLAY)
                 {
                     try
                     {
                         item.ReminderOverrideDefault = true;
                         item.ReminderSet = true;
-                        item.ReminderMinutesBeforeStart = gallaLiaAlarm.nBeforeMinute;
+                        item.ReminderMinutesBeforeStart = alarm.nBeforeMinute;
                         item.ReminderTime = Util.timestamp2Datetime(
-                            gallaLiaAlarm.nBeginTime, Convert.ToInt32(GALLALIAEvent.sOffset));
+                            alarm.nBeginTime, Convert.ToInt32(GALLALIAEvent.sOffset));
                     }
                     catch (Exception ex)
                     {
-                        Log.Write(LogLevel.ERROR, "Set alarm error (min:" + gallaLiaAlarm.nBeforeMinute + "): " + ex.Message);
+                        Log.Write(LogLevel.ERROR, "Set alarm error (min:" + alarm.nBeforeMinute + "): " + ex.Message);
                     }
                 }
             }
@@ -1235,14 +1235,14 @@ namespace Utility
             if (item.GetRecurrencePattern() == null)
                 return false;
 
-            DateTime Exdates;
+            DateTime exdateTime;
             RDOAppointmentItem rExdateApp;
-            foreach (var item1 in GALLALIAEvent.Exdates)
+            foreach (var exdate in GALLALIAEvent.Exdates)
             {
-                Exdates = Util.timestamp2Datetime(item1.nExdate, Convert.ToInt32(GALLALIAEvent.sOffset));
+                exdateTime = Util.timestamp2Datetime(exdate.nExdate, Convert.ToInt32(GALLALIAEvent.sOffset));
                 try
                 {
-                    rExdateApp = (RDOAppointmentItem)item.GetRecurrencePattern().GetOccurence(new DateTime(Exdates.Year, Exdates.Month, Exdates.Day));
+                    rExdateApp = (RDOAppointmentItem)item.GetRecurrencePattern().GetOccurence(new DateTime(exdateTime.Year, exdateTime.Month, exdateTime.Day));
                     if (rExdateApp != null)
                     {
                         rExdateApp.Delete();
@@ -1252,7 +1252,7 @@ namespace Utility
                 {
                     //A date in gallalia is removed in outlook, but it wasn't received mail notification
                     Log.Write(LogLevel.ERROR, string.Format("Event id={0} in calendar={1} will not happen on {2}({3})",
-                        GALLALIAEvent.nID, GALLALIAEvent.sCalendarID, Exdates.ToShortDateString(), item1.nExdate));
+                        GALLALIAEvent.nID, GALLALIAEvent.sCalendarID, exdateTime.ToShortDateString(), exdate.nExdate));
                 }
             }
             return true;
