@@ -11,13 +11,13 @@ namespace CalendarTool
             Conf conf = new Conf();
             string roamingDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
                 + @"\OutlookSync";
-            string confDic = roamingDir + @"\conf";
-            if (!File.Exists(confDic))
+            string confPath = roamingDir + @"\conf";
+            if (!File.Exists(confPath))
             {
                 Console.WriteLine("Please install outlook calendar sync and run for once first.");
                 Console.ReadLine();
             }
-            conf.loadFromFile(confDic);
+            conf.loadFromFile(confPath);
             Console.WriteLine("Log level:");
             Console.WriteLine("{0}: {1}", (int)LogLevel.DEBUG, LogLevel.DEBUG);
             Console.WriteLine("{0}: {1}", (int)LogLevel.WARNING, LogLevel.WARNING);
@@ -31,7 +31,7 @@ namespace CalendarTool
                 return;
             }            
             conf.nLogLevel = (LogLevel)Convert.ToInt32(loglevel);
-            conf.saveToFile(confDic);            
+            conf.saveToFile(confPath);            
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ChooseInstall
     {
         static string OfficeRoot = @"SOFTWARE\Microsoft\Office";
         static string installVersion = "";
-        static Dictionary<string, string> verions = new Dictionary<string, string>
+        static Dictionary<string, string> officeNames = new Dictionary<string, string>
                 {
                     {"7.0","Office 97"},
                     {"8.0","Office 98"},
@@ -68,7 +68,7 @@ namespace ChooseInstall
                     Console.ReadLine();
                     return;
                 }
-                Console.Write("Get 64 bit outlook in {0}", verions.Where(x => x.Key == installVersion).FirstOrDefault().Value);
+                Console.Write("Get 64 bit outlook in {0}", officeNames.Where(x => x.Key == installVersion).FirstOrDefault().Value);
                 try
                 {
                     Process.Start(x64Installer);
@@ -86,7 +86,7 @@ namespace ChooseInstall
                     Console.ReadLine();
                     return;
                 }
-                Console.Write("Get 32 bit outlook in {0}", verions.Where(x => x.Key == installVersion).FirstOrDefault().Value);
+                Console.Write("Get 32 bit outlook in {0}", officeNames.Where(x => x.Key == installVersion).FirstOrDefault().Value);
                 try
                 {
                     Process.Start(x86Installer);
