@@ -99,19 +99,19 @@ namespace OutlookCalendarSync2
 
             System.Windows.Forms.ContextMenu menu = new System.Windows.Forms.ContextMenu();
 
-            System.Windows.Forms.MenuItem menuItem01 = new System.Windows.Forms.MenuItem();
-            menuItem01.Text = this.TryFindResource("msgShowMainWindow") as string;
-            menuItem01.Index = 1;
-            menuItem01.Click += _icon_DoubleClick;
+            System.Windows.Forms.MenuItem menuShowWindow = new System.Windows.Forms.MenuItem();
+            menuShowWindow.Text = this.TryFindResource("msgShowMainWindow") as string;
+            menuShowWindow.Index = 1;
+            menuShowWindow.Click += _icon_DoubleClick;
 
-            System.Windows.Forms.MenuItem menuItem02 = new System.Windows.Forms.MenuItem();
-            menuItem02.Text = this.TryFindResource("msgSyncInterval") as string;
-            menuItem02.Index = 2;
+            System.Windows.Forms.MenuItem menuSyncInterval = new System.Windows.Forms.MenuItem();
+            menuSyncInterval.Text = this.TryFindResource("msgSyncInterval") as string;
+            menuSyncInterval.Index = 2;
 
-            System.Windows.Forms.MenuItem menuItem04 = new System.Windows.Forms.MenuItem();
-            menuItem04.Text = this.TryFindResource("msgSyncPause") as string;
-            menuItem04.Index = 3;
-            menuItem04.Click += new System.EventHandler(notifyPause_Click);
+            System.Windows.Forms.MenuItem menuSyncPause = new System.Windows.Forms.MenuItem();
+            menuSyncPause.Text = this.TryFindResource("msgSyncPause") as string;
+            menuSyncPause.Index = 3;
+            menuSyncPause.Click += new System.EventHandler(notifyPause_Click);
 
             if (_stConf.nSyncInterval == 0)
             {
@@ -134,32 +134,32 @@ namespace OutlookCalendarSync2
                     menuItem.Checked = true;
                 menuItem.Index = i;
 
-                menuItem02.MenuItems.Add(menuItem);
+                menuSyncInterval.MenuItems.Add(menuItem);
             }
 
-            System.Windows.Forms.MenuItem menuItem03 = new System.Windows.Forms.MenuItem();
-            menuItem03.Text = this.TryFindResource("msgRunAtStartup") as string;
-            menuItem03.Index = 4;
-            menuItem03.Click += new System.EventHandler(notifyRunAsStartup_Click);
-            menuItem03.Checked = this._stConf.bRunStartup;
+            System.Windows.Forms.MenuItem menuRunAtStartup = new System.Windows.Forms.MenuItem();
+            menuRunAtStartup.Text = this.TryFindResource("msgRunAtStartup") as string;
+            menuRunAtStartup.Index = 4;
+            menuRunAtStartup.Click += new System.EventHandler(notifyRunAtStartup_Click);
+            menuRunAtStartup.Checked = this._stConf.bRunStartup;
 
-            System.Windows.Forms.MenuItem menuItem05 = new System.Windows.Forms.MenuItem();
-            menuItem05.Text = this.TryFindResource("msgExit") as string;
-            menuItem05.Index = 5;
-            menuItem05.Click += new System.EventHandler(this.notifyExitWindow_Click);
+            System.Windows.Forms.MenuItem menuExit = new System.Windows.Forms.MenuItem();
+            menuExit.Text = this.TryFindResource("msgExit") as string;
+            menuExit.Index = 5;
+            menuExit.Click += new System.EventHandler(this.notifyExitWindow_Click);
 
-            menu.MenuItems.Add(menuItem01);
-            menu.MenuItems.Add(menuItem04);
-            menu.MenuItems.Add(menuItem02);
-            menu.MenuItems.Add(menuItem03);
-            menu.MenuItems.Add(menuItem05);
+            menu.MenuItems.Add(menuShowWindow);
+            menu.MenuItems.Add(menuSyncPause);
+            menu.MenuItems.Add(menuSyncInterval);
+            menu.MenuItems.Add(menuRunAtStartup);
+            menu.MenuItems.Add(menuExit);
 
             this._icon.ContextMenu = menu;
 
             this._icon.DoubleClick += new System.EventHandler(this._icon_DoubleClick);
             this._icon.Visible = true;
         }
-        private void notifyRunAsStartup_Click(object sender, System.EventArgs e)
+        private void notifyRunAtStartup_Click(object sender, System.EventArgs e)
         {
             System.Windows.Forms.MenuItem item = sender as System.Windows.Forms.MenuItem;
             item.Checked = !item.Checked;

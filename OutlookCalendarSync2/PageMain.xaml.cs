@@ -139,29 +139,29 @@ namespace OutlookCalendarSync2
                 }
 
                 // 把M2K上已存在的行事曆印出來
-                foreach (GALLALIACalendar com in personal_calendars)
+                foreach (GALLALIACalendar calendar in personal_calendars)
                 {
-                    Log.Write(LogLevel.INFO, "Get personal calendar {0} ({1})", com.sDisplayName, com.sID);
+                    Log.Write(LogLevel.INFO, "Get personal calendar {0} ({1})", calendar.sDisplayName, calendar.sID);
                 }
-                foreach (GALLALIACalendar com in shared_calendars)
+                foreach (GALLALIACalendar calendar in shared_calendars)
                 {
-                    Log.Write(LogLevel.INFO, "Get shared calendar {0} ({1})", com.sDisplayName, com.sID);
+                    Log.Write(LogLevel.INFO, "Get shared calendar {0} ({1})", calendar.sDisplayName, calendar.sID);
                 }
-                foreach (GALLALIACalendar com in public_calendars)
+                foreach (GALLALIACalendar calendar in public_calendars)
                 {
-                    Log.Write(LogLevel.INFO, "Get public calendar {0} ({1})", com.sDisplayName, com.sID);
+                    Log.Write(LogLevel.INFO, "Get public calendar {0} ({1})", calendar.sDisplayName, calendar.sID);
                 }
 
                 // 要求同步的行事曆在同步畫面中顯示出來
-                foreach (Tuple<string, GALLALIACalendarType> com in syncCalendars)
+                foreach (Tuple<string, GALLALIACalendarType> tuple in syncCalendars)
                 {
                     string calendarName = null;
                     try
                     {
-                        switch (com.Item2)
+                        switch (tuple.Item2)
                         {
                             case GALLALIACalendarType.PERSONAL:
-                                calendarName = personal_calendars.Find(x => x.sID == com.Item1).sDisplayName;
+                                calendarName = personal_calendars.Find(x => x.sID == tuple.Item1).sDisplayName;
                                 if (string.IsNullOrEmpty(calendarName))
                                 {
                                     calendarName =
@@ -169,10 +169,10 @@ namespace OutlookCalendarSync2
                                 }
                                 break;
                             case GALLALIACalendarType.SHARED:
-                                calendarName = shared_calendars.Find(x => x.sID == com.Item1).sDisplayName;
+                                calendarName = shared_calendars.Find(x => x.sID == tuple.Item1).sDisplayName;
                                 break;
                             case GALLALIACalendarType.PUBLIC:
-                                calendarName = public_calendars.Find(x => x.sID == com.Item1).sDisplayName;
+                                calendarName = public_calendars.Find(x => x.sID == tuple.Item1).sDisplayName;
                                 if (string.IsNullOrEmpty(calendarName))
                                 {
                                     calendarName = this.TryFindResource("publicCalendar") as string;
@@ -187,7 +187,7 @@ namespace OutlookCalendarSync2
                     // 更新同步進度條
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<string, string, GALLALIACalendarType>(
                                                 addCalendarIntoStackLog
-                                                ), calendarName, com.Item1, com.Item2);
+                                                ), calendarName, tuple.Item1, tuple.Item2);
                 }
 
                 // 進入正式同步
@@ -205,12 +205,12 @@ namespace OutlookCalendarSync2
                 syncCalendars.RemoveAll(x => (x.Item2 == GALLALIACalendarType.PUBLIC) &&
                     !public_calendars.Exists(y => y.sID == x.Item1 && y.Type == x.Item2)
                 );
-                foreach (Tuple<string, GALLALIACalendarType> com in idmapCalendars)
+                foreach (Tuple<string, GALLALIACalendarType> tuple in idmapCalendars)
                 {
-                    if (syncCalendars.Count((x) => x.Equals(com)) == 0)
+                    if (syncCalendars.Count((x) => x.Equals(tuple)) == 0)
                     {
-                        RDOUtil.removeGALLALIACalendar(IDMap.GALLALIACalendarIDToEntryID(com));
-                        IDMap.removeCalendar(com, true);
+                        RDOUtil.removeGALLALIACalendar(IDMap.GALLALIACalendarIDToEntryID(tuple));
+                        IDMap.removeCalendar(tuple, true);
                     }
                 }
 
@@ -256,13 +256,13 @@ namespace OutlookCalendarSync2
                     }
                 }
                 stackLog.Children.Clear();
-                foreach (progressText com in errorcalendars)
+                foreach (progressText progress in errorcalendars)
                 {
-                    stackLog.Children.Add(com);
+                    stackLog.Children.Add(progress);
                 }
-                foreach (progressText com in noErrorcalendars)
+                foreach (progressText progress in noErrorcalendars)
                 {
-                    stackLog.Children.Add(com);
+                    stackLog.Children.Add(progress);
                 }
 
                 // 更新狀態

@@ -122,8 +122,8 @@ namespace OutlookCalendarSync2
                 tbAccount.BorderBrush = getNormalBorder();
                 if (String.IsNullOrWhiteSpace(tbHost.Text))
                 {
-                    string[] Arr = tbAccount.Text.Split("@".ToCharArray());
-                    tbHost.Text = "http://" + Arr[1];
+                    string[] parts = tbAccount.Text.Split("@".ToCharArray());
+                    tbHost.Text = "http://" + parts[1];
                 }
             }
             catch
@@ -133,7 +133,7 @@ namespace OutlookCalendarSync2
             
         }
 
-        private void reloadLanguageResouce()
+        private void reloadLanguageResource()
         {
             labelAccount.Text = this.TryFindResource("labelAccount") as string;
             labelM2KURL.Text = this.TryFindResource("labelURL") as string;
@@ -164,7 +164,7 @@ namespace OutlookCalendarSync2
             comboLang.SelectionChanged += (object s, SelectionChangedEventArgs args) => 
             {
                 _stMain.loadLanguage(Constant.languages.Find(x => x.Item1 == comboLang.SelectedItem.ToString()).Item2);
-                reloadLanguageResouce();
+                reloadLanguageResource();
             };
         }
 
