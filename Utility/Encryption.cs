@@ -15,7 +15,7 @@ namespace Utility
             if (string.IsNullOrEmpty(text))
                 return null;
             ICryptoTransform e = des.CreateEncryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
-            byte[] input = Encoding.ASCII.GetBytes(text);
+            byte[] input = Encoding.UTF8.GetBytes(text);
             byte[] encryptText = e.TransformFinalBlock(input, 0, input.Length);
             return encryptText;
         }
@@ -26,7 +26,7 @@ namespace Utility
                 return null;
             ICryptoTransform d = des.CreateDecryptor(Encoding.ASCII.GetBytes(strKey), Encoding.ASCII.GetBytes(strIV));
             byte[] decryptText = d.TransformFinalBlock(input, 0, input.Length);
-            return Encoding.ASCII.GetString(decryptText);
+            return Encoding.UTF8.GetString(decryptText);
         }
     }
 }

@@ -195,6 +195,8 @@ namespace Utility
                 }
 
             timezone_info.Find(x => x.nOffset == 32400/*Timezon Tokyo*/).nRDOIdx = nTimezoneTokyoIdx;
+            if (rdotimes.CurrentTimeZone.Bias * -60 != 28800) // local zone is not UTC+8: take a UTC+8 zone
+                nTimezoneTaipeiIdx = timezone_info.Find(x => x.nOffset == 28800/*Timezone Taipei*/).nRDOIdx;
             bInit = true;
         }
         #endregion

@@ -74,7 +74,7 @@ namespace Utility
             {
                 return string.Format("{0}PT{1}S",
                       nBeforeMinute > 0 ? "-" : "",
-                      nBeforeMinute * 60);
+                      Math.Abs(nBeforeMinute) * 60);
             }
         }
     }

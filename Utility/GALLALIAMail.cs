@@ -139,7 +139,7 @@ namespace Utility {
                     sActionName);
                 minfo.IsBodyHtml = true;
                 minfo.Body = string.Format(strTemplate, sActionName, sParentCalendar, sPostActionName,
-                    sEventSummary);
+                    sEventSummary, sData);
             } catch (Exception e) {
                 Log.Write(LogLevel.ERROR, "set message fail:{0}", e.Message);
                 return false;
@@ -163,8 +163,10 @@ namespace Utility {
                     Log.Write(LogLevel.ERROR, "send mail fail again due to {1}", e.Message, e1.Message);
                     return false;
                 }
+            } finally {
+                client.Dispose();
+                minfo.Dispose();
             }
-            client.Dispose();
             return true;
         }
 

@@ -144,8 +144,10 @@ namespace Utility
                 GALLALIAResult rsp = Util.Deserialize<GALLALIAResult>(sXML);
                 return new List<GALLALIAEvent>(rsp.Events);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Write(LogLevel.ERROR, "Get events fail: {0}", ex.Message);
+                ErrorNo = GALLALIAErrorNum.ERR_RESPONSE;
             }
             return null;
         }
@@ -266,8 +268,10 @@ namespace Utility
 
         public static bool modifyCalendarName(CalendarID calendarID, GALLALIACalendar M2Kcalendar, string name)
         {
+            string sOldName = M2Kcalendar.sDisplayName;
             M2Kcalendar.sDisplayName = name;
             GALLALIACalendarUploadObject iob = new GALLALIACalendarUploadObject(M2Kcalendar);
+            M2Kcalendar.sDisplayName = sOldName;
 
             string sParams = iob.getParamString();
             string sUrl = _sBaseURL + "/calsrv/feeds/default/" + iob.feeds + "/" + iob.id;
@@ -290,6 +294,7 @@ namespace Utility
                 return false;
             }
             calendarID.nLastModifyTime = rsp.Calendar.nModifyTime;
+            M2Kcalendar.sDisplayName = name;
             return true;
         }
 

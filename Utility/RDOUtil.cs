@@ -496,6 +496,11 @@ namespace Utility
             }
 
             RDOFolder calendar = getGALLALIACalendarByEntryID(calendar_entryID);
+            if (calendar == null)
+            {
+                RDOUtil.errorNum = RDOUtilError.ERR_MISSING_CALENDAR;
+                return false;
+            }
             RDOAppointmentItem remove_item = null;
             foreach (RDOAppointmentItem item in calendar.Items)
             {
@@ -600,7 +605,7 @@ namespace Utility
 
                 Log.Write(Utility.LogLevel.DEBUG,
                 string.Format("Try to delete {0} events in {1}, and finish {2} events",
-                eventIDs.Count, rpCalendar.Name, nFinish));
+                eventIDs.Count, rpCalendar == null ? null : rpCalendar.Name, nFinish));
 
                 return b;
             }
@@ -618,7 +623,7 @@ namespace Utility
         {
             RDOUtil.errorNum = RDOUtilError.SUCCESS;
 
-            RDOProfiles rProfiles = _session.Profiles;
+            RDOProfiles rProfiles = (_session ?? new RDOSession()).Profiles;
 
             List<string> sList = new List<string>();
 

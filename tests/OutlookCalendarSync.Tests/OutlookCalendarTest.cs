@@ -19,7 +19,7 @@ namespace OutlookCalendarSync.Tests
             Directory.CreateDirectory(_dir);
             RDOUtil.Profile = "Outlook";
             // maps FormatConvert's zone table onto the machine's zones, as the program's first +08:00 event does
-            Assert.Equal(1, FormatConvert.TimezoneTaipeiIdx);
+            Assert.NotEqual(-1, FormatConvert.TimezoneTaipeiIdx);
             IDMap.setFilepath(Path.Combine(_dir, "map"));
             IDMap.loadFromFile();
 

@@ -88,6 +88,12 @@ namespace OutlookCalendarSync.Tests
 
             Assert.Equal("Holiday", Assert.Single(Items()).Subject);
             Assert.Equal(12, Assert.Single(IDMap.getEventListOfCalendar("5", GALLALIACalendarType.PERSONAL)).nGALLALIAEventID);
+
+            // an event of a calendar no longer in Outlook
+            EventID stale = new EventID { sRDOEntryID = "gone", stParent = new CalendarID { sRDOEntryID = "gone" } };
+            Assert.False(RDOUtil.removeGALLALIAEvents(new List<EventID> { stale }));
+            Assert.False(RDOUtil.removeGALLALIAEvents(new List<EventID> { stale }, false));
+            Assert.Equal(RDOUtilError.ERR_MISSING_CALENDAR, RDOUtil.errorNum);
         }
 
         [Fact]
@@ -113,6 +119,7 @@ namespace OutlookCalendarSync.Tests
             Assert.Null(RDOUtil.Profile);
             Assert.Equal(RDOUtilError.ERR_INVALID_PROFILE, RDOUtil.errorNum);
             Assert.False(RDOUtil.importGALLALIAEvents(new List<GALLALIAEvent> { Event(Timed) }, _calendar));
+            Assert.Contains("Outlook", RDOUtil.getProfiles());
         }
 
         [Fact]
@@ -135,6 +142,10 @@ namespace OutlookCalendarSync.Tests
             Assert.True(upload.isMainEntryEqual(new GALLALIAEventUploadObject(item)));
             pattern.Interval = 2;
             Assert.False(upload.isMainEntryEqual(new GALLALIAEventUploadObject(item)));
+
+            // a server event whose alarm fires after its start
+            upload = new GALLALIAEventUploadObject(Event(Weekly.Replace("'-600'", "'600'"))) { feeds = "default", calendar_id = "5" };
+            Assert.Contains("&alarm_trigger1=PT600S&", upload.getParamString());
         }
 
         [Fact]
@@ -142,6 +153,7 @@ namespace OutlookCalendarSync.Tests
         {
             Assert.Equal("Asia/Bangkok", FormatConvert.convertOffsetToGALLALIATimeZoneName(7 * 3600));
             Assert.Equal("Asia/Tehran", FormatConvert.convertOffsetToGALLALIATimeZoneName(3 * 3600 + 1800));
+            Assert.Equal(-8 * 60, RDOUtil.getAllTimeZones()[FormatConvert.getTimezoneIdxFromOffset(8 * 3600)].Bias);
         }
     }
 
@@ -155,14 +167,14 @@ namespace OutlookCalendarSync.Tests
         }
 
         [Theory]
-        [InlineData(true, "secret")]
+        [InlineData(true, "sécret")]
         [InlineData(false, "")]
         public void TheAccountIsSavedEncryptedWithThePasswordOnlyWhenRemembered(bool remember, string passwordBack)
         {
             AccountSetting setting = new AccountSetting
             {
                 sEmail = "me@example.com",
-                sPassword = "secret",
+                sPassword = "sécret",
                 sHost = "http://127.0.0.1:8080",
                 sProfile = "Outlook",
                 bRememberPass = remember
@@ -176,7 +188,7 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal("Outlook", loaded.sProfile);
             Assert.Equal(remember, loaded.bRememberPass);
             Assert.Equal(passwordBack, loaded.sPassword);
-            Assert.Equal("secret", setting.sPassword);
+            Assert.Equal("sécret", setting.sPassword);
         }
 
         [Fact]

@@ -68,6 +68,10 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal(1768208400, Assert.Single(e.Exdates).nExdate);
             // a calendar chosen by its id and type, as the sync setting keeps it, reads its own feed
             Assert.Empty(GALLALIAUtil.getEventsOfCalendar(new GALLALIACalendar(Tuple.Create("7", GALLALIACalendarType.SHARED))));
+            // one the server refuses
+            GALLALIAUtil.ErrorNo = GALLALIAErrorNum.SUCCESS;
+            Assert.Null(GALLALIAUtil.getEventsOfCalendar(new GALLALIACalendar(Tuple.Create("99", GALLALIACalendarType.PERSONAL))));
+            Assert.Equal(GALLALIAErrorNum.ERR_RESPONSE, GALLALIAUtil.ErrorNo);
         }
 
         [Fact]
@@ -143,6 +147,9 @@ namespace OutlookCalendarSync.Tests
             Assert.Equal("Projects", work.sDisplayName);
             Assert.Equal(work.nModifyTime, calendarID.nLastModifyTime);
             Assert.True(work.nModifyTime > 10);
+            GALLALIACalendar missing = new GALLALIACalendar(Tuple.Create("99", GALLALIACalendarType.PERSONAL)) { sDisplayName = "Old" };
+            Assert.False(GALLALIAUtil.modifyCalendarName(calendarID, missing, "New"));
+            Assert.Equal("Old", missing.sDisplayName);
 
             GALLALIACalendar team = GALLALIAUtil.getCalendarsByType(GALLALIACalendarType.SHARED)[0];
             Assert.Matches("^" + _host + "/cgi-bin/cal/ical_publish/icalendar.ics\\?token=.+", GALLALIAUtil.getICSURL(team));
