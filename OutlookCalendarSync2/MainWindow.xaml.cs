@@ -42,6 +42,7 @@ namespace OutlookCalendarSync2
             {
                 System.Windows.MessageBox.Show(this.TryFindResource("msgDup") as string);
                 this.Close();
+                return;
             }
 
             InitializeComponent();
@@ -267,6 +268,7 @@ namespace OutlookCalendarSync2
 
                 this._bForceShutdown = true;
                 this.RealClose();
+                return;
             }
             #endregion
 

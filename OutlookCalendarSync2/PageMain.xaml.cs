@@ -100,6 +100,7 @@ namespace OutlookCalendarSync2
             // 紀錄開始同步的時間
             DateTime stStartTime = DateTime.Now;
             DateTime stEndTime = DateTime.Now;
+            bool bFinished = false;
 
             BackgroundWorker bw = new BackgroundWorker();
             bw.WorkerReportsProgress = true;
@@ -221,23 +222,30 @@ namespace OutlookCalendarSync2
                 IDMap.saveIDMapToFile();
 
                 Log.Write(LogLevel.INFO, "End sync");
+                bFinished = true;
             };
             // 背景工作結束後
             bw.RunWorkerCompleted += delegate(Object s, RunWorkerCompletedEventArgs o)
             {
-                // 更新上次同步資訊
-                double dSecond = (stEndTime - stStartTime).TotalSeconds;
-                ShowStatus(string.Format(this.TryFindResource("formatStatus") as string,
-                    stStartTime.ToShortTimeString(), Convert.ToInt32(dSecond)));
+                if (o.Error != null)
+                    Log.Write(LogLevel.ERROR, "Sync fail: {0}", o.Error.Message);
+                // 同步未完成時, 不更新同步資訊
+                if (bFinished)
+                {
+                    // 更新上次同步資訊
+                    double dSecond = (stEndTime - stStartTime).TotalSeconds;
+                    ShowStatus(string.Format(this.TryFindResource("formatStatus") as string,
+                        stStartTime.ToShortTimeString(), Convert.ToInt32(dSecond)));
 
-                // 紀錄同步開始的時間
-                _stConf.nLastSyncStartTime = Util.datetime2Timestamp(stStartTime);
+                    // 紀錄同步開始的時間
+                    _stConf.nLastSyncStartTime = Util.datetime2Timestamp(stStartTime);
 
-                // 更新IDMap中最大的event modify time
-                _stConf.nMaxGALLALIAModifyTime = IDMap.nMaxEventModifyTime;
+                    // 更新IDMap中最大的event modify time
+                    _stConf.nMaxGALLALIAModifyTime = IDMap.nMaxEventModifyTime;
 
-                // 存同步資訊到檔案
-                _stConf.saveToFile(Constant.confFile);
+                    // 存同步資訊到檔案
+                    _stConf.saveToFile(Constant.confFile);
+                }
 
                 // 把沒同步完全的行事曆往上移
                 List<progressText> noErrorcalendars = new List<progressText>();

@@ -110,7 +110,7 @@ namespace OutlookCalendarSync2
                 else
                     comboProfile.SelectedIndex = 1;
 
-                comboHttp.SelectedIndex = stAccountSetting.sProfile == "https"?1:0;
+                comboHttp.SelectedIndex = stAccountSetting.sHost != null && stAccountSetting.sHost.StartsWith("https://")?1:0;
             }
         }
 
@@ -188,6 +188,8 @@ namespace OutlookCalendarSync2
             catch (COMException e)
             {
                 Log.Write(LogLevel.WARNING, "Fail to get profiles error msg:" + e.Message);
+                System.Windows.MessageBox.Show(this.TryFindResource("msgGetProfileFail") as string);
+                _stMain.RealClose(false);
             }
 
             comboProfile.SelectedIndex = 0;
