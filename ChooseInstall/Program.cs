@@ -73,8 +73,11 @@ namespace ChooseInstall
                 {
                     Process.Start(x64Installer);
                 }
-                catch
+                catch (Exception e)
                 {
+                    Console.Write("\nCannot start installer ({0})\n", e.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             }
             else
@@ -91,8 +94,11 @@ namespace ChooseInstall
                 {
                     Process.Start(x86Installer);
                 }
-                catch
+                catch (Exception e)
                 {
+                    Console.Write("\nCannot start installer ({0})\n", e.Message);
+                    Console.Write("Press any button to close...\n");
+                    Console.ReadLine();
                 }
             }
         }
@@ -220,7 +226,7 @@ namespace ChooseInstall
                 {
                     for (int i = 0; i < versions.SubKeyCount; i++)
                     {
-                        Regex regex = new Regex(@"^(\d\d.\d$)");
+                        Regex regex = new Regex(@"^(\d+\.\d)$");
                         Match match = regex.Match(versions.GetSubKeyNames()[i]);
                         if (match.Success)
                         {

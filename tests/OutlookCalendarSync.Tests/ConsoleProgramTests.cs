@@ -105,7 +105,16 @@ namespace OutlookCalendarSync.Tests
             Assert.StartsWith("Cannot get x64 installer!", Run("ChooseInstall.exe", "", ""));
 
             File.WriteAllText(_workDir + @"\x64\setup.exe", "");
-            Assert.StartsWith("Get 64 bit outlook in Office 2016", Run("ChooseInstall.exe", "", ""));
+            string output = Run("ChooseInstall.exe", "", "");
+            Assert.StartsWith("Get 64 bit outlook in Office 2016", output);
+            // an empty file is no program
+            Assert.Contains("Cannot start installer", output);
+
+            // a one-digit version
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Office\16.0");
+            using (RegistryKey root = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Office\9.0\Outlook\InstallRoot"))
+                root.SetValue("Path", @"C:\Program Files\Microsoft Office\Office\");
+            Assert.StartsWith("Get 32 bit outlook in Office 2000", Run("ChooseInstall.exe", "", ""));
         }
     }
 }
