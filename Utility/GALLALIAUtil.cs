@@ -268,10 +268,8 @@ namespace Utility
 
         public static bool modifyCalendarName(CalendarID calendarID, GALLALIACalendar M2Kcalendar, string name)
         {
-            string sOldName = M2Kcalendar.sDisplayName;
-            M2Kcalendar.sDisplayName = name;
             GALLALIACalendarUploadObject iob = new GALLALIACalendarUploadObject(M2Kcalendar);
-            M2Kcalendar.sDisplayName = sOldName;
+            iob.display_name = name;
 
             string sParams = iob.getParamString();
             string sUrl = _sBaseURL + "/calsrv/feeds/default/" + iob.feeds + "/" + iob.id;
